@@ -14,13 +14,13 @@ namespace torneTec.Common.ManagedAbstractionLayer.PlatformManagement
             _pmCoordinator = new torneTec.PlatformManagement.Coordinator.PlatformManagementCoordinator();
         }
 
-        public PlatformManagementCoordinator GetPMCoordinator
+        public torneTec.PlatformManagement.Coordinator.PlatformManagementCoordinator GetPMCoordinator
         {
             get
             {
                 if(_pmCoordinator != null)
                 {
-                    return null;
+                    return _pmCoordinator;
                 }
                 else
                 { 

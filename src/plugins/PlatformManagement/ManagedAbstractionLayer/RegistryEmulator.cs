@@ -91,7 +91,7 @@ namespace torneTec.Common.ManagedAbstractionLayer.RegistryEmulator
         {
             if (!string.IsNullOrEmpty(path))
             {
-                this.path = path.ToLower();
+                this.path = path = path.ToLower();
                 string directory = Path.GetDirectoryName(path);
                 if (!string.IsNullOrEmpty(directory))
                 {
@@ -777,7 +777,7 @@ namespace torneTec.Common.ManagedAbstractionLayer.RegistryEmulator
         /// <returns></returns>
         private string formatDword(string raw)
         {
-            return raw;
+            return Convert.ToUInt32(raw, 16).ToString();
         }
 
         /// <summary>
@@ -828,7 +828,7 @@ namespace torneTec.Common.ManagedAbstractionLayer.RegistryEmulator
         /// <returns>System.String containing the formatted data.</returns>
         private string formatBinary(string raw)
         {
-            string result = raw.Replace("\\\r\n  ", string.Empty);
+            string result = raw.Replace("\\\r\n  ", string.Empty).Replace(",", string.Empty);
             return result;
         }
 
