@@ -1,5 +1,4 @@
 using System;
-using torneTec.Common.ManagedAbstractionLayer;
 using torneTec.Common.ManagedAbstractionLayer.PlatformManagement;
 using torneTec.Common.ManagedAbstractionLayer.XIL_LxSysCalls;
 

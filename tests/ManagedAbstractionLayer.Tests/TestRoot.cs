@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using torneTec.Common.ManagedAbstractionLayer;
 using Xunit;
 
