@@ -1,3 +1,4 @@
+using System.IO;
 using System.Xml.Linq;
 using torneTec.Common.ManagedAbstractionLayer.RegistryEmulator;
 using Xunit;
@@ -9,11 +10,12 @@ namespace torneTec.Common.ManagedAbstractionLayer.Tests
         [Fact]
         public void CreateOnlineHelpPath_ReadsReleaseValueOrEmpty()
         {
+            string helpFile = Path.Combine(TestRoot.Path, "help", "index.html");
             RegistryEmulator.RegistryEmulator emulator = Global.GetEmulator();
             XElement key = emulator.EnsureSubKey(emulator.OpenHKey(RegistryHKey.LocalMachine), "SOFTWARE\\torneTec\\Help");
-            emulator.SetValue(key, "{0a1b2c3d-0000-4000-8000-000000000001}", "/opt/help/index.html");
+            emulator.SetValue(key, "{0a1b2c3d-0000-4000-8000-000000000001}", helpFile);
 
-            Assert.Equal("/opt/help/index.html", PCmnDsConfiguration.CreateOnlineHelpPath(emulator, "{0a1b2c3d-0000-4000-8000-000000000001}", "SOFTWARE\\torneTec\\Help"));
+            Assert.Equal(helpFile, PCmnDsConfiguration.CreateOnlineHelpPath(emulator, "{0a1b2c3d-0000-4000-8000-000000000001}", "SOFTWARE\\torneTec\\Help"));
             Assert.Equal(string.Empty, PCmnDsConfiguration.CreateOnlineHelpPath(emulator, "{0a1b2c3d-0000-4000-8000-000000000001}", "SOFTWARE\\torneTec\\NoHelp"));
         }
     }

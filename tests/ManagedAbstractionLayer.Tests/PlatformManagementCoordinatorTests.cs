@@ -13,6 +13,11 @@ namespace torneTec.Common.ManagedAbstractionLayer.Tests
             PlatformManagementCoordinatorWrapper wrapper = new PlatformManagementCoordinatorWrapper();
 
             wrapper.StartUp();
+            PlatformManagementCoordinator started = wrapper.GetPMCoordinator;
+            torneTec.PlatformManagement.Coordinator.PlatformManagementCoordinator startedCoordinator = started.GetPMCoordinator;
+            new PlatformManagementCoordinatorWrapper();
+            Assert.Same(started, wrapper.GetPMCoordinator);
+            Assert.Same(startedCoordinator, wrapper.GetPMCoordinator.GetPMCoordinator);
             Assert.True(wrapper.SetProductContext("Product A"));
             Assert.Equal("Product A", wrapper.Name);
             Assert.False(wrapper.SetProductContext(""));

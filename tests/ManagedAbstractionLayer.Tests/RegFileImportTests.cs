@@ -23,6 +23,8 @@ namespace torneTec.Common.ManagedAbstractionLayer.Tests
                 "[HKEY_LOCAL_MACHINE\\SOFTWARE\\RegImport\\Settings]",
                 "@=\"default text\"",
                 "\"Name\"=\"torneTec\"",
+                "# comment inside the section",
+                "\"Path\"=\"c:\\\\dir \\\"x\\\"\"",
                 "\"Old\"=\"x\"",
                 "\"Count\"=dword:0000001e",
                 "\"Bin\"=hex:0a,0b,\\",
@@ -35,7 +37,10 @@ namespace torneTec.Common.ManagedAbstractionLayer.Tests
                 "[HKEY_LOCAL_MACHINE\\SOFTWARE\\RegImport\\Settings]",
                 "\"Old\"=-",
                 "",
-                "[-HKEY_LOCAL_MACHINE\\SOFTWARE\\RegImport\\Obsolete]");
+                "[-HKEY_LOCAL_MACHINE\\SOFTWARE\\RegImport\\Obsolete]",
+                "",
+                "[HKEY_CLASSES_ROOT\\.regimport]",
+                "@=\"regimportfile\"");
             RegistryEmulator.RegistryEmulator emulator = Global.GetEmulator();
 
             Assert.True(emulator.ApplyRegFile(file));
@@ -43,11 +48,13 @@ namespace torneTec.Common.ManagedAbstractionLayer.Tests
             XElement key = emulator.OpenSubKey(RegistryHKey.LocalMachine, "SOFTWARE\\RegImport\\Settings");
             Assert.Equal("default text", emulator.GetValue(key));
             Assert.Equal("torneTec", emulator.GetValue(key, "Name"));
+            Assert.Equal("c:\\dir \"x\"", emulator.GetValue(key, "Path"));
             Assert.Equal(30u, emulator.GetValue(key, "Count", RegistryValueKind.Dword));
             Assert.Equal(new byte[] { 0x0A, 0x0B, 0x0C }, emulator.GetValue(key, "Bin", RegistryValueKind.Binary));
             Assert.Equal(new string[] { "a", "b" }, emulator.GetValue(key, "List", RegistryValueKind.MultiString));
             Assert.DoesNotContain("Old", emulator.GetValueNames(key));
             Assert.Equal(new string[] { "Settings" }, emulator.GetSubKeyNames(emulator.OpenSubKey(RegistryHKey.LocalMachine, "SOFTWARE\\RegImport")));
+            Assert.Equal("regimportfile", emulator.GetValue(emulator.OpenSubKey(RegistryHKey.ClassesRoot, ".regimport")));
         }
 
         [Fact]

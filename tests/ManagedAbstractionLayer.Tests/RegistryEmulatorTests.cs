@@ -42,6 +42,24 @@ namespace torneTec.Common.ManagedAbstractionLayer.Tests
             Assert.Equal(new string[] { "one", "two" }, reopened.GetValue(readKey, "List", RegistryValueKind.MultiString));
             Assert.Equal("default", reopened.GetValue(readKey));
             Assert.Equal(string.Empty, reopened.GetValue(readKey, "Gone"));
+
+            string upperCaseFile = Path.Combine(TestRoot.Path, "registrytests", "Upper", "Store.dat");
+            Directory.CreateDirectory(Path.GetDirectoryName(upperCaseFile));
+            File.Copy(file, upperCaseFile);
+            string currentDirectory = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(Path.GetDirectoryName(file));
+            try
+            {
+                foreach (string storePath in new string[] { upperCaseFile, Path.GetFileName(file) })
+                {
+                    RegistryEmulator.RegistryEmulator copy = new RegistryEmulator.RegistryEmulator(storePath);
+                    Assert.Equal("hello", copy.GetValue(copy.OpenSubKey(RegistryHKey.LocalMachine, "SOFTWARE\\torneTec\\Test"), "Text"));
+                }
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(currentDirectory);
+            }
         }
 
         [Fact]

@@ -84,7 +84,7 @@ namespace torneTec.Common.ManagedAbstractionLayer.EventLogSubstitute
 
 
                 string messageLine =
-                    DateTime.Now.ToString("u") + delimiter +
+                    DateTime.UtcNow.ToString("u") + delimiter +
                     eventID.ToString("D4") + delimiter +
                     category.ToString("D1") + delimiter +
                     type.ToString() + new string(' ', 11 - type.ToString().Length) + delimiter +

@@ -6,7 +6,7 @@ namespace torneTec.Common.ManagedAbstractionLayer.PlatformManagement
 
     public class PlatformManagementCoordinator
     {
-        private static torneTec.PlatformManagement.Coordinator.PlatformManagementCoordinator _pmCoordinator;
+        private torneTec.PlatformManagement.Coordinator.PlatformManagementCoordinator _pmCoordinator;
 
         // constructor:
         public PlatformManagementCoordinator()
@@ -78,7 +78,7 @@ namespace torneTec.Common.ManagedAbstractionLayer.PlatformManagement
 
     public class PlatformManagementCoordinatorWrapper
     {
-        private static PlatformManagementCoordinator _pmCoordinator = null;
+        private PlatformManagementCoordinator _pmCoordinator = null;
 
         // constructor:
         public PlatformManagementCoordinatorWrapper()

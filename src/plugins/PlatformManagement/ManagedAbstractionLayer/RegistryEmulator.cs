@@ -91,8 +91,8 @@ namespace torneTec.Common.ManagedAbstractionLayer.RegistryEmulator
         {
             if (!string.IsNullOrEmpty(path))
             {
-                this.path = path = path.ToLower();
-                string directory = Path.GetDirectoryName(path);
+                this.path = path;
+                string directory = Path.GetDirectoryName(Path.GetFullPath(path));
                 if (!string.IsNullOrEmpty(directory))
                 {
                     // Check if path to create down exists and create it when not
@@ -379,8 +379,8 @@ namespace torneTec.Common.ManagedAbstractionLayer.RegistryEmulator
                 using (StreamReader stream = new StreamReader(filepath))
                 {
                     string content = stream.ReadToEnd();
-                    string[] lines = content.Split(new String[] {"\r\n[", "\r\n ["}, 9999, StringSplitOptions.RemoveEmptyEntries);
                     content = removeComments(content);
+                    string[] lines = content.Split(new String[] {"\r\n[", "\r\n ["}, 9999, StringSplitOptions.RemoveEmptyEntries);
                     RegVersion version = detectRegVersion(lines[0]);
 
                     if (version == RegVersion.Unknown)
@@ -801,7 +801,7 @@ namespace torneTec.Common.ManagedAbstractionLayer.RegistryEmulator
             result = result.Substring(1);
             result = result.Substring(0, result.Length - 1);
 
-            return result;
+            return result.Replace("\\\\", "\\").Replace("\\\"", "\"");
         }
 
         /// <summary>
@@ -891,7 +891,7 @@ namespace torneTec.Common.ManagedAbstractionLayer.RegistryEmulator
                     if (isFirstChar)
                     {
                         string rest = registryPath.Substring(i);
-                        if (rest.ToLower().StartsWith("xml") || char.IsNumber(rest[0]))
+                        if (rest.ToLower().StartsWith("xml") || char.IsNumber(rest[0]) || rest[0] == '.' || rest[0] == '-')
                         {
                             builder[pos++] = '_';
                             builder[pos++] = '_';
@@ -922,7 +922,7 @@ namespace torneTec.Common.ManagedAbstractionLayer.RegistryEmulator
             string result = string.Empty;
             foreach (string line in lines)
             {
-                if (!line.Trim().StartsWith("#")) result += line;
+                if (!line.Trim().StartsWith("#")) result += line + "\r\n";
             }
 
             return result;
