@@ -49,8 +49,7 @@ namespace torneTec.Common.ManagedAbstractionLayer.PlatformManagement
         {
             get
             {
-                string name = _pmCoordinator.Name;
-                return name;
+                return _pmCoordinator.Name;
             }
         }
 
@@ -124,8 +123,7 @@ namespace torneTec.Common.ManagedAbstractionLayer.PlatformManagement
         {
             get
             {
-                string name = _pmCoordinator.Name;
-                return name;
+                return _pmCoordinator.Name;
             }
         }
 
