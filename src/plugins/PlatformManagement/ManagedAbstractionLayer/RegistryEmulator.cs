@@ -145,8 +145,7 @@ namespace torneTec.Common.ManagedAbstractionLayer.RegistryEmulator
         /// <returns>XElement object</returns>
         public XElement OpenHKey(RegistryHKey hkey)
         {
-            XElement open_key = ensureHKey(RegistryEmulator.hKeys[hkey]);
-            return open_key;
+            return ensureHKey(RegistryEmulator.hKeys[hkey]);
         }
 
         /// <summary>
@@ -490,14 +489,13 @@ namespace torneTec.Common.ManagedAbstractionLayer.RegistryEmulator
         /// <returns>XElement object.</returns>
         private XElement ensureSubkey(XElement key, string subkey)
         {
-            const string originalSpecifier = "__original__";
             string basic = makeXPathCompatible(subkey, false);
             XElement resultKey = key.Element(basic);
             if (resultKey == null)
             {
                 resultKey = new XElement(basic);
                 if (basic != subkey)
-                    resultKey.Add(new XAttribute(originalSpecifier, subkey));
+                    resultKey.Add(new XAttribute(originalNameSpecifier, subkey));
 
                 key.Add(resultKey);
                 document.Save(path);
@@ -857,7 +855,7 @@ namespace torneTec.Common.ManagedAbstractionLayer.RegistryEmulator
             byte[] bytes = new byte[NumberChars / 2];
             for (int i = 0; i < NumberChars; i += 2)
                 bytes[i / 2] = Convert.ToByte(hex.Substring(i, 2), 16);
-            System.Text.UnicodeEncoding unicode = new System.Text.UnicodeEncoding();
+            UnicodeEncoding unicode = new UnicodeEncoding();
             result = unicode.GetString(bytes);
             result = result.Trim();
 
