@@ -379,8 +379,8 @@ namespace torneTec.Common.ManagedAbstractionLayer.RegistryEmulator
                 {
                     string content = stream.ReadToEnd();
                     content = removeComments(content);
-                    string[] lines = content.Split(new String[] {"\r\n[", "\r\n ["}, 9999, StringSplitOptions.RemoveEmptyEntries);
-                    RegVersion version = detectRegVersion(lines[0]);
+                    string[] sections = content.Split(new String[] {"\r\n[", "\r\n ["}, 9999, StringSplitOptions.RemoveEmptyEntries);
+                    RegVersion version = detectRegVersion(sections[0]);
 
                     if (version == RegVersion.Unknown)
                     {
@@ -396,13 +396,13 @@ namespace torneTec.Common.ManagedAbstractionLayer.RegistryEmulator
 
                     log(EventLogEntryType.Information, "Starting import .reg-file: " + Path.GetFileName(filepath));
 
-                    for (int i = 1; i < lines.Length; i++)
+                    for (int i = 1; i < sections.Length; i++)
                     {
-                        int closingBracket = lines[i].IndexOf(']');
-                        string path = lines[i].Substring(0, closingBracket++);
-                        string values = lines[i].Substring(closingBracket, lines[i].Length - closingBracket).Trim();
+                        int closingBracket = sections[i].IndexOf(']');
+                        string keyPath = sections[i].Substring(0, closingBracket++);
+                        string values = sections[i].Substring(closingBracket, sections[i].Length - closingBracket).Trim();
 
-                        string[] keys = path.Split('\\');
+                        string[] keys = keyPath.Split('\\');
 
                         if (keys.Length > 1)
                         {
