@@ -193,7 +193,7 @@ namespace torneTec.Common.ManagedAbstractionLayer.XIL_LxSysCalls
 
         public void getNewLxProcInfo()
         {
-            string sListOfProcs = getLxProcInfo("ps", "-afe");
+            getLxProcInfo("ps", "-afe");
             splitLxProcInfo();
         }
 
@@ -237,11 +237,10 @@ namespace torneTec.Common.ManagedAbstractionLayer.XIL_LxSysCalls
         {
             int procCounter = 0;
             int iListLines = 1;  // skip first!
-            string sSearch = sProcname;
             int iLines = aCMD.Length;
             while (iListLines < iLines - 1) // skip last!
             {
-                if (aCMD[iListLines].Contains(sSearch))
+                if (aCMD[iListLines].Contains(sProcname))
                 {
                     procCounter++;
                 }
@@ -254,7 +253,6 @@ namespace torneTec.Common.ManagedAbstractionLayer.XIL_LxSysCalls
         {
             int procCounter = 0;
             int iListLines = 0; // maybe first
-            string sSearch = sProcessName + ' ';
             int iLines = aCMD.Length;
             while (iListLines < iLines - 1) // skip last!
             {
